@@ -150,6 +150,7 @@ namespace bloated_image_finder_np {
             // The download cache is cleared so images are fetched again and counted from zero on
             // each run.
             DataHolder.ImageDownloadCache.Clear();
+            Logger.LoggerOn = true;
             // A cancelled token source stays cancelled, so each run needs a fresh one before any
             // task checks it.
             tokenSource2 = new CancellationTokenSource();
@@ -240,12 +241,13 @@ namespace bloated_image_finder_np {
 
                             // Only one thread at a time may take the head of the queue. On an
                             // empty queue, First() throws, and the catch waits 500 ms and polls
-                            // again. timesTried is never reset, so a worker exits after its sixth
-                            // empty poll in total over the run, which is at least 3 s of waiting.
+                            // again. timesTried is reset when a URL is taken, so a worker exits after
+                            // six empty polls in a row, which is at least 3 s of waiting.
                             lock (UrlsToCrawl) {
                                 try {
                                     URlToCheck = UrlsToCrawl.First();
                                     UrlsToCrawl.RemoveAt(0);
+                                    timesTried = 0;
                                 } catch {
                                     if (timesTried < 6) {
                                         timesTried++;
@@ -349,12 +351,11 @@ namespace bloated_image_finder_np {
                     Application.Current.Dispatcher.Invoke(new Action(() => {
                         TimeSpan t = DateTime.UtcNow - WhenStarted;
 
-                        string hours = t.Hours.ToString();
+                        string hours = ((int)t.TotalHours).ToString();
                         string minutes = t.Minutes.ToString();
                         string seconds = t.Seconds.ToString();
 
                         // Each part is padded to two digits, so 1 h 5 min 9 s shows as "01:05:09".
-                        // TimeSpan.Hours runs from 0 to 23, so the display wraps after a day.
                         if (hours.Length == 1)
                             hours = "0" + hours;
                         if (minutes.Length == 1)
