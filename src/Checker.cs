@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Threading;
 using HtmlAgilityPack;
@@ -34,15 +35,12 @@ namespace bloated_image_finder_np {
             Uri page = new Uri(URlToCheck.URLAddress);
 
             URlToCheck.NewListOFURLSToCheck = new List<LinkObject>();
-            List<string> links = new List<string>();
             foreach (Uri link in ResolveAttributes(document, page, "a", "href")) {
                 if ((link.Scheme != Uri.UriSchemeHttp && link.Scheme != Uri.UriSchemeHttps) || link.Host != URlToCheck.Host)
                     continue;
                 string destinationURL = link.GetLeftPart(UriPartial.Query);
-                if (!links.Contains(destinationURL)) {
-                    links.Add(destinationURL);
+                if (!URlToCheck.NewListOFURLSToCheck.Any(l => l.destinationURL == destinationURL))
                     URlToCheck.NewListOFURLSToCheck.Add(new LinkObject() { destinationURL = destinationURL });
-                }
             }
 
             List<string> images = new List<string>();
