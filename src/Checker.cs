@@ -43,12 +43,10 @@ namespace bloated_image_finder_np {
                     URlToCheck.NewListOFURLSToCheck.Add(new LinkObject() { destinationURL = destinationURL });
             }
 
-            List<string> images = new List<string>();
+            HashSet<string> images = new HashSet<string>();
             foreach (Uri image in ResolveAttributes(document, page, "img", "src")) {
-                if (!images.Contains(image.AbsoluteUri)) {
-                    images.Add(image.AbsoluteUri);
+                if (images.Add(image.AbsoluteUri))
                     CheckImage(URlToCheck, image.AbsoluteUri);
-                }
             }
             return URlToCheck;
         }
