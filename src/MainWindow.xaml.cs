@@ -152,8 +152,10 @@ namespace bloated_image_finder_np {
             DataHolder.ImageDownloadCache.Clear();
             Logger.LoggerOn = true;
             // A cancelled token source stays cancelled, so each run needs a fresh one before any
-            // task checks it.
+            // task checks it. The run's tasks keep their own, so a worker still finishing a page
+            // of a stopped run does not take the next run's source for its own.
             tokenSource2 = new CancellationTokenSource();
+            CancellationTokenSource runTokenSource = tokenSource2;
             String host = "";
             if (!WebsiteURLTextBox.Text.ToLower().StartsWith("http")) {
                 WebsiteURLTextBox.Text = "http://" + WebsiteURLTextBox.Text;
@@ -229,10 +231,13 @@ namespace bloated_image_finder_np {
                         while (true) {
                             // Cancellation is checked only at the top of the loop, so a page
                             // already being checked is finished before the worker stops.
-                            if (tokenSource2.IsCancellationRequested) {
-                                Logger.AddToActivityLog("Tasks stopped by user.");
-                                GUIManager.EnableGUIForRun();
-                                Logger.LoggerOn = false;
+                            if (runTokenSource.IsCancellationRequested) {
+                                // Once a new run has begun, the GUI and the logger are its own.
+                                if (runTokenSource == tokenSource2) {
+                                    Logger.AddToActivityLog("Tasks stopped by user.");
+                                    GUIManager.EnableGUIForRun();
+                                    Logger.LoggerOn = false;
+                                }
                                 return;
                             }
 
@@ -315,13 +320,13 @@ namespace bloated_image_finder_np {
                             break;
                         }
                     }
-                    if (tokenSource2.IsCancellationRequested)
+                    if (runTokenSource.IsCancellationRequested)
                         allComplete = true;
 
                     EndOfCheck = allComplete;
                 }
 
-                if (tokenSource2.IsCancellationRequested)
+                if (runTokenSource.IsCancellationRequested)
                     Logger.AddToActivityLog("Task stopped by user.");
                 else
                     Logger.AddToActivityLog("Search complete.");
@@ -338,7 +343,7 @@ namespace bloated_image_finder_np {
                 DateTime WhenStarted = DateTime.UtcNow;
                 while (true) {
                     System.Threading.Thread.Sleep(500);
-                    if (tokenSource2.IsCancellationRequested) {
+                    if (runTokenSource.IsCancellationRequested) {
                         Logger.AddToActivityLog("Tasks stopped by user.");
                         break;
                     }
