@@ -267,8 +267,7 @@ namespace bloated_image_finder_np {
 
                             var result = check.PerformCheckOnURL(URlToCheck, this);
 
-                            PagesCrawledCounter++;
-                            result.URLID = PagesCrawledCounter;
+                            result.URLID = Interlocked.Increment(ref PagesCrawledCounter);
 
                             if (result.NewListOFURLSToCheck != null) {
                                 foreach (LinkObject link in result.NewListOFURLSToCheck) {
@@ -278,10 +277,11 @@ namespace bloated_image_finder_np {
 
                                     // The known-URL set and the queue are separate, so a link is
                                     // queued only the first time it is seen, even if it has
-                                    // already been crawled.
-                                    if (!URlsWeKnownAbout.Contains(URLToAdd)) {
-                                        URlsWeKnownAbout.Add(URLToAdd);
-                                        lock (UrlsToCrawl) {
+                                    // already been crawled. The lock makes the test and the add one
+                                    // step, so two workers cannot both queue the same link.
+                                    lock (UrlsToCrawl) {
+                                        if (!URlsWeKnownAbout.Contains(URLToAdd)) {
+                                            URlsWeKnownAbout.Add(URLToAdd);
                                             UrlsToCrawl.Add(new URLsToCheckObject() { URLAddress = URLToAdd, Host = host });
                                         }
                                     }
