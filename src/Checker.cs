@@ -92,7 +92,6 @@ namespace bloated_image_finder_np {
             } catch (Exception) {
             }
 
-            // Issue texts hold no comma, since the CSV export writes its fields unquoted.
             if (settings.CheckForLargeFormats && (format is BmpFormat || format is TiffFormat))
                 AddProblem(URlToCheck, imageURL, "Large image format " + format.Name);
             if (settings.CheckForImagesAboveSize && imageBytes.Length > settings.KBSizeToCheckfor * 1024)

@@ -397,10 +397,11 @@ namespace bloated_image_finder_np {
                 return;
             }
             // The header row names the four grid columns, in the same order the rows are written
-            // below.
+            // below. Text fields are quoted like the header, with inner quotes doubled, so a comma
+            // in a URL or an issue stays in its column.
             string fileString = "\"ID\",\"Page URL\",\"Image URL\",\"Issue\"\r\n";
             foreach (ImageProblem ImageProblem in ResultsGrid.Items)
-                fileString = fileString + ImageProblem.ImageProblemId.ToString() + "," + ImageProblem.URLAddress + "," + ImageProblem.URLForImage + "," + ImageProblem.Issue + "\r\n";
+                fileString = fileString + ImageProblem.ImageProblemId.ToString() + ",\"" + ImageProblem.URLAddress.Replace("\"", "\"\"") + "\",\"" + ImageProblem.URLForImage.Replace("\"", "\"\"") + "\",\"" + ImageProblem.Issue.Replace("\"", "\"\"") + "\"\r\n";
 
             var saveFileDialog = new SaveFileDialog();
             saveFileDialog.FileName = "Results";
