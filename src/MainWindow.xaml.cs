@@ -136,7 +136,7 @@ namespace bloated_image_finder_np {
                 ResultsGrid.UnselectAllCells();
                 ResultsGrid.Items.Refresh();
             } catch (Exception) {
-
+                new ShowErrors(this, new List<String>() { "The link could not be opened" });
             }
         }
 
