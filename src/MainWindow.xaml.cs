@@ -25,7 +25,7 @@ namespace bloated_image_finder_np {
     /// Interaction logic for MainWindow.xaml
     /// </summary>
     public partial class MainWindow : MetroWindow {
-        public CancellationTokenSource tokenSource2 = new CancellationTokenSource();
+        public CancellationTokenSource tokenSource = new CancellationTokenSource();
         public CancellationToken ct;
         public bool LoadedMainWindow = true;
         public bool EndOfCheck = false;
@@ -95,7 +95,7 @@ namespace bloated_image_finder_np {
         private void StopCheck(object sender, RoutedEventArgs e) {
             Logger.AddToActivityLog("Tasks stopped by user");
             Logger.LoggerOn = false;
-            tokenSource2.Cancel();
+            tokenSource.Cancel();
             GUIManager.EnableGUIForRun();
         }
 
@@ -154,8 +154,8 @@ namespace bloated_image_finder_np {
             // A cancelled token source stays cancelled, so each run needs a fresh one before any
             // task checks it. The run's tasks keep their own, so a worker still finishing a page
             // of a stopped run does not take the next run's source for its own.
-            tokenSource2 = new CancellationTokenSource();
-            CancellationTokenSource runTokenSource = tokenSource2;
+            tokenSource = new CancellationTokenSource();
+            CancellationTokenSource runTokenSource = tokenSource;
             String host = "";
             if (!WebsiteURLTextBox.Text.ToLower().StartsWith("http")) {
                 WebsiteURLTextBox.Text = "http://" + WebsiteURLTextBox.Text;
@@ -233,7 +233,7 @@ namespace bloated_image_finder_np {
                             // already being checked is finished before the worker stops.
                             if (runTokenSource.IsCancellationRequested) {
                                 // Once a new run has begun, the GUI and the logger are its own.
-                                if (runTokenSource == tokenSource2) {
+                                if (runTokenSource == tokenSource) {
                                     Logger.AddToActivityLog("Tasks stopped by user.");
                                     GUIManager.EnableGUIForRun();
                                     Logger.LoggerOn = false;
@@ -335,7 +335,7 @@ namespace bloated_image_finder_np {
                 GUIManager.EnableGUIForRun();
 
                 return;
-            }, tokenSource2.Token);
+            }, tokenSource.Token);
 
             System.Threading.Tasks.Task.Run(() => {
                 // Elapsed time is measured in UTC so a clock change for daylight saving does not
@@ -375,7 +375,7 @@ namespace bloated_image_finder_np {
                         RunDuration.Content = String.Format("Run duration: {0}:{1}:{2}", hours, minutes, seconds);
                     }));
                 }
-            }, tokenSource2.Token);
+            }, tokenSource.Token);
         }
 
         /// <summary>
@@ -385,7 +385,7 @@ namespace bloated_image_finder_np {
         private void StopCheckButton_Click(object sender, RoutedEventArgs e) {
             Logger.AddToActivityLog("Tasks stopped by user");
             Logger.LoggerOn = false;
-            tokenSource2.Cancel();
+            tokenSource.Cancel();
             GUIManager.EnableGUIForRun();
         }
 
