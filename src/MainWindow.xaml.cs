@@ -10,15 +10,10 @@ using System.Windows.Input;
 using System.Windows.Documents;
 using System.Threading;
 using System.Threading.Tasks;
-using SixLabors.ImageSharp;
-using System.Drawing;
 using System.Linq;
 using Microsoft.Win32;
-using System.Reflection.Metadata;
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
-using System.IO.Compression;
-using System.Runtime.Versioning;
 
 namespace bloated_image_finder_np {
     /// <summary>
